@@ -20,6 +20,120 @@ using System.Windows.Shapes;
 namespace dramelio
 {
     // ---- data ----
+    /// <summary>
+    /// A file or folder. Paths join names with " / " and a root's path is its name, because
+    /// Workspace.Enqueue matches drives by that prefix. Sizes are decimal MB.
+    /// </summary>
+    sealed class Entry
+    {
+        public string Name, Note = "", Sample;
+        public Entry Parent;
+        public Drive RootDrive;
+        public readonly List<Entry> Children = new();
+        public readonly List<string> Tags = new();
+        public bool IsFolder, Starred, Pinned, Hidden;
+        public int LockHours;
+        public double SizeMB;
+        public DateTime Modified = DateTime.Now;
+        public DateTime? Opened;
+        public Drive Drive => Parent == null ? RootDrive : Parent.Drive;
+        public string Path => Parent == null ? Name : Parent.Path + " / " + Name;
+        public double BytesMB => IsFolder ? Children.Sum(c => c.BytesMB) : SizeMB;
+        public string Size => FormatSize(BytesMB);
+        public string Extension => IsFolder ? "" : System.IO.Path.GetExtension(Name).TrimStart('.').ToUpperInvariant();
+        public string Kind => Workspace.Category(this);
+        /// <summary>
+        /// 1 GB is 1000 MB; below 1 MB the size shows in KB.
+        /// </summary>
+        public static string FormatSize(double mb) => mb >= 1000 ? (mb / 1000).ToString("0.##") + " GB" : mb >= 1 ? mb.ToString("0.#") + " MB" : Math.Ceiling(mb * 1000) + " KB";
+        /// <summary>
+        /// A folder keeps its whole name; a file loses its extension.
+        /// </summary>
+        public static string Stem(Entry entry) => entry.IsFolder ? entry.Name : System.IO.Path.GetFileNameWithoutExtension(entry.Name);
+        /// <summary>
+        /// Names compare without regard to case; except is left out, so an item never clashes with
+        /// itself.
+        /// </summary>
+        public bool Has(string name, Entry except = null) => Children.Any(c => c != except && c.Name.Equals(name, StringComparison.OrdinalIgnoreCase));
+        public Entry Add(string name, bool folder, double size = 0) => Add(new Entry { Name = name, IsFolder = folder, SizeMB = size });
+        public Entry Add(Entry entry) { entry.Parent = this; Children.Add(entry); return entry; }
+        /// <summary>
+        /// Copies the content (name, size, sample, tags, note, time) of the whole tree, but not the
+        /// user's marks such as stars, pins, locks or the opened time.
+        /// </summary>
+        public Entry CopyInto(Entry parent)
+        {
+            var copy = parent.Add(new Entry { Name = Name, IsFolder = IsFolder, SizeMB = SizeMB, Sample = Sample, Note = Note, Modified = Modified });
+            copy.Tags.AddRange(Tags);
+            foreach (var child in Children) child.CopyInto(copy);
+            return copy;
+        }
+        /// <summary>
+        /// True for the entry itself and for anything below it.
+        /// </summary>
+        public bool Contains(Entry entry) { for (var e = entry; e != null; e = e.Parent) if (e == this) return true; return false; }
+        /// <summary>
+        /// Depth first, each folder before its contents.
+        /// </summary>
+        public IEnumerable<Entry> Descendants() => Children.SelectMany(c => new[] { c }.Concat(c.Descendants()));
+        public void Label(string tag) { if (!Tags.Contains(tag)) Tags.Add(tag); }
+        public void Unlabel(string tag) => Tags.Remove(tag);
+        public void Rename(string name) { Name = name; Modified = DateTime.Now; }
+    }
+    /// <summary>
+    /// Capacity is in TB, and 1 TB is 1,000,000 MB. Only the 115 provider offers cloud downloads
+    /// and sharing.
+    /// </summary>
+    sealed class Drive
+    {
+        public string Name, Provider, Role, Hue;
+        public double Used, Total;
+        public Entry Root;
+        public bool CloudTasks => Provider == "115 网盘";
+        public bool Sharing => Provider == "115 网盘";
+        public double SpaceMB => Total * 1_000_000;
+        public double UsedMB => Used * 1_000_000;
+    }
+    /// <summary>
+    /// A queued job. The pages bind Percent, PercentLabel and SpeedLabel, and Changed tells them
+    /// to read again.
+    /// </summary>
+    sealed class Transfer : INotifyPropertyChanged
+    {
+        public string Name, Kind, Source, Target, State, Reason = "", RemoteLink;
+        public double SizeMB, Rate, GrantedRate;
+        public DateTime ReadyAt, Created = DateTime.Now;
+        /// <summary>
+        /// Runs at 100 %: null means success, any other string is the rejection.
+        /// </summary>
+        public Func<string> Commit;
+        public Drive SourceDrive, TargetDrive;
+        public Entry Destination;
+        public double Percent { get; set; }
+        public string Route => Source + " → " + Target;
+        public string PercentLabel => Percent.ToString("0") + "%";
+        /// <summary>
+        /// A running job without bandwidth waits for its upload delay or for a free upload slot.
+        /// </summary>
+        public string SpeedLabel => State != "进行中" ? "" : GrantedRate > 0 ? GrantedRate.ToString("0.#") + " MB/s" : "排队中";
+        public event PropertyChangedEventHandler PropertyChanged;
+        public void Changed() => PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(""));
+        /// <summary>
+        /// Moves a running job by GrantedRate × seconds. True only on the call that finishes it.
+        /// </summary>
+        public bool Advance(double seconds)
+        {
+            if (State != "进行中" || GrantedRate <= 0) return false;
+            Percent = Math.Min(100, Percent + GrantedRate * seconds * 100 / SizeMB);
+            if (Percent < 100) { Changed(); return false; }
+            Reason = Commit?.Invoke() ?? "";
+            State = Reason.Length == 0 ? "已完成" : "失败";
+            Changed();
+            return true;
+        }
+    }
+    sealed class Mount { public string Name, Letter, Type; public Entry Source; public bool Active, Auto, ReadOnly; }
+    sealed class Backup { public string Name, Schedule, LastRun; public Entry Source, Target; public Transfer ActiveJob; }
     sealed class RemovedFile { public Entry File, OriginalParent; public Drive Drive; public string Path; public DateTime Deleted = DateTime.Now; }
     /// <summary>
     /// Keys of Uploaded are midnight dates, because UploadedOn reads day.Date and Enqueue writes

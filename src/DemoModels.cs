@@ -26,7 +26,7 @@ namespace dramelio
         public PlanOption Plan = Plans[1];
         public DateTime? Expires = DateTime.Today.AddDays(24);
         public string Email = "studio@example.test";
-        public string Nickname = "listx工作室";
+        public string Nickname = "dramelio工作室";
         public bool SignedIn = true, Verified = true, TwoFactor;
         public decimal Balance = 24m;
         public readonly List<string> Ledger = new() { "演示期初余额    +24.00    余额 ¥24.00" };
@@ -83,6 +83,10 @@ namespace dramelio
     {
         public string DeviceName = "工作室主机", TempPath = "D:\\dramelio\\Temp", CachePath = "D:\\dramelio\\Cache", Eviction = "最近最少使用", Channel = "正式版", UpdateProxy = "", BlockedApps = "", CertSource = "证书文件", CertificateLabel = "演示证书.pem", PrivateKeyLabel = "演示密钥.key";
         public int StartDelay, DownloadLimit, UploadLimit, UploadDelay, CacheSeconds = 60, CacheGB = 8, ServerPort = 19798, MaxPreprocess = 2, MaxUploads = 3;
+        /// <summary>
+        /// The largest file, in MiB, that an uploaded folder takes in.
+        /// </summary>
+        public int MaxMB = 4096;
         public bool Https, PersistCache = true, DavEnabled;
         public string Ignored = ".tmp, .part";
         public readonly List<string> Priority = new() { "挂载写入", "备份", "复制任务", "远程上传" };

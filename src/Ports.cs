@@ -69,6 +69,11 @@ public sealed class DesktopPreferences {
     }
   }
 }
+/// <summary>
+/// Rising order: the filters compare levels with >=, and the pickers list Enum.GetNames in this
+/// order.
+/// </summary>
+internal enum Severity { Trace, Debug, Info, Warn, Error }
 internal sealed class JournalEntry {
   public int Id;
   public System.DateTime Time;

@@ -235,7 +235,7 @@ namespace dramelio
             };
             add("打开", delegate { OpenEntry(file); });
             // Drive roots only get Open and Properties.
-            if (file.Parent != null) { add("复制到…", delegate { ChooseDestination(new[] { file }, false); }); add("移动到…", delegate { ChooseDestination(new[] { file }, true); }); add("下载", delegate { DownloadEntry(file); }); add("重命名", delegate { Rename(file); }); }
+            if (file.Parent != null) { add("复制到…", delegate { TransferFiles(false); }); add("移动到…", delegate { TransferFiles(true); }); add("下载", DownloadFiles); add("重命名", delegate { Rename(file); }); }
             add("查看属性", delegate { selected = file; selection.Clear(); selection.Add(file); detailsShown = true; Refresh(true); });
             return menu;
         }
@@ -254,8 +254,8 @@ namespace dramelio
                 if (selection.Count == 1) actions.Children.Add(Ui.ActionButton("打开", delegate { OpenEntry(selection[0]); }, "folder", "surface"));
                 if (canMove)
                 {
-                    actions.Children.Add(Ui.ActionButton("复制到", delegate { ChooseDestination(selection.ToArray(), false); }, "copy", "surface"));
-                    actions.Children.Add(Ui.ActionButton("移动到", delegate { ChooseDestination(selection.ToArray(), true); }, "move", "plain"));
+                    actions.Children.Add(Ui.ActionButton("复制到", delegate { TransferFiles(false); }, "copy", "surface"));
+                    actions.Children.Add(Ui.ActionButton("移动到", delegate { TransferFiles(true); }, "move", "plain"));
                     actions.Children.Add(Ui.ActionButton("下载", DownloadFiles, "download", "plain"));
                     if (selection.Count == 1) actions.Children.Add(Ui.ActionButton("重命名", delegate { Rename(selection[0]); }, "rename", "plain"));
                 }

@@ -349,7 +349,7 @@ internal sealed partial class Shell : Window
             if (item.Advance(step))
             {
                 done = true;
-                data.Log(item.Name + " · " + item.State, item.State == "失败" ? Severity.Fault : Severity.Info,
+                data.Log(item.Name + " · " + item.State, item.State == "失败" ? Severity.Error : Severity.Info,
                     item.Kind == "备份" ? "备份" : "传输");
             }
         }
@@ -477,16 +477,13 @@ internal sealed partial class Shell : Window
                 Hint("演示队列只使用名称、目录结构与大小。")),
                 () =>
                 {
-                    // Nothing touches the target drive until the form is confirmed, so cancelling
-                    // leaves the folder and the queue unchanged.
-                    data.Own(tree, target.Drive);
-                    target.Add(tree); target.Modified = DateTime.UtcNow;
-                    // New uploads go to the front of the queue. AttentionMB is at least 1, so a
-                    // folder with no files still counts.
-                    data.Jobs.Insert(0, new Transfer
+                    // Nothing touches the target until the job completes. Its commit checks again
+                    // that the folder is still on the same drive and the name still free, and
+                    // only then copies the tree in.
+                    data.Enqueue(tree.Name, "上传", "本机", target.Path, tree.BytesMB, 6, 0, "进行中", () =>
                     {
-                        Name = tree.Name, Kind = "上传", IsFolder = true, SizeMB = tree.BytesMB,
-                        AttentionMB = Math.Max(1, tree.LeafCount), TargetDrive = target.Drive
+                        if (!data.Folders.Contains(target) || target.Drive != targetDrive || target.Has(tree.Name)) return "目标目录已变化。";
+                        tree.CopyInto(target); return null;
                     });
                     return null;
                 }, () => { Notify("已加入上传队列"); Navigate(page, folder, query); });

@@ -26,7 +26,7 @@ namespace dramelio
                 {
                     var box = Pick(field.Label, field.Choices, x => x, field.Value);
                     body.Children.Add(Field(field.Label, box));
-                    read.Add(() => Picked(box));
+                    read.Add(() => Picked<string>(box));
                 }
                 else
                 {
@@ -209,7 +209,7 @@ namespace dramelio
             axis.Put(lastTime, 1, 0);
             var panel = Ui.Stack(Ui.Heading(MetricNames[metric] + " 趋势", context, 16), Ui.Gap(scale, 0, 11, 0, 0), canvas, axis);
             content.Children.Add(Ui.Gap(Ui.Box(panel, "Card", "Line", 15, 8), 0, 12, 0, 13));
-            content.Children.Add(Group("数据来源", ItemRow("CPU 与内存", "采样当前listx进程，内存为工作集，CPU 按逻辑处理器数归一化。", GlyphHost("screen")), ItemRow("下载与上传", "曲线汇总演示队列已分配的传输速率，每秒采样，最多保留 60 个点。", GlyphHost("tasks"))));
+            content.Children.Add(Group("数据来源", ItemRow("CPU 与内存", "采样当前 dramelio 进程，内存为工作集，CPU 按逻辑处理器数归一化。", GlyphHost("screen")), ItemRow("下载与上传", "曲线汇总演示队列已分配的传输速率，每秒采样，最多保留 60 个点。", GlyphHost("tasks"))));
             perfUpdate = () =>
             {
                 var samples = monitor.Samples;
@@ -298,6 +298,7 @@ namespace dramelio
             selector = Ui.Hit("切换网盘账户", Ui.Box(row, "Card", "Line", Rail ? 4 : 10, 8), () => DriveMenu(selector));
             selector.ToolTip = "切换网盘账户";
             n.Children.Add(Ui.Gap(selector, 0, 4, 0, 8));
+            void NavItem(string dest, string glyph, string label) => n.Children.Add(this.NavItem(label ?? dest, glyph, () => Navigate(dest, dest == "我的文件" ? LastSingleFolder() : d.Root), page == dest));
             GroupLabel(n, "文件库", 4);
             NavItem("我的文件", "folder", null);
             NavItem("我的星标", "star", null);

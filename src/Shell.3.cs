@@ -118,23 +118,23 @@ namespace dramelio {
                 // included because the tabs already show it.
                 if (page != "本盘最近") bar.Children.Add(Ui.ActionButton(filterStar || deepFilter || tagFilter.Length > 0 ? "筛选已启用" : "筛选与排序", FilterDialog, "filter", "plain"));
             } else {
-                bar.Children.Add(Ui.ActionButton("取消选择", ClearSelection, "close", "plain"));
-                if (selection.Count == 1) bar.Children.Add(Ui.ActionButton(selected.IsFolder ? "打开" : "预览", OpenSelected, selected.IsFolder ? "folder" : "eye", "surface"));
+                bar.Children.Add(Ui.ActionButton("取消选择", () => fileList.SelectedItems.Clear(), "close", "plain"));
+                if (selection.Count == 1) bar.Children.Add(Ui.ActionButton(selected.IsFolder ? "打开" : "预览", () => OpenEntry(selected), selected.IsFolder ? "folder" : "eye", "surface"));
                 // If every selected item is starred this unstars; otherwise it stars, matching
                 // ToggleStars.
                 bar.Children.Add(Ui.ActionButton(selection.All(f => f.Starred) ? "取消星标" : "星标", ToggleStars, "star", "plain"));
                 bar.Children.Add(Ui.ActionButton("标签", EditTags, "tag", "plain"));
                 if (ActiveDrive.Sharing) bar.Children.Add(Ui.ActionButton("分享", CreateShare, "link", "plain"));
-                bar.Children.Add(Ui.ActionButton("复制到", CopyDialog, "copy", "surface"));
+                bar.Children.Add(Ui.ActionButton("复制到", () => TransferFiles(false), "copy", "surface"));
                 Button more = null; more = Ui.ActionButton("更多", () => {
                     var popup = new System.Windows.Controls.ContextMenu { PlacementTarget = more, Placement = System.Windows.Controls.Primitives.PlacementMode.Bottom };
-                    if (selection.Count == 1) AddMenu(popup, "重命名", Rename);
+                    AddMenu(popup, selection.Count == 1 ? "重命名" : "批量重命名", selection.Count == 1 ? () => Rename(selected) : BatchRename);
                     // A mixed selection offers hiding.
-                    AddMenu(popup, selection.All(f => !f.Hidden) ? "隐藏" : "取消隐藏", ToggleHidden);
+                    AddMenu(popup, selection.All(f => f.Hidden) ? "取消隐藏" : "隐藏", ToggleHidden);
                     // A mixed selection offers locking.
-                    AddMenu(popup, selection.All(f => f.LockHours == 0) ? "锁定 24 小时" : "解除锁定", ToggleLock);
+                    AddMenu(popup, selection.All(f => f.LockHours > 0) ? "解除锁定" : "锁定 24 小时", ToggleLock);
                     if (!page.StartsWith("云")) AddMenu(popup, "压缩", Compress);
-                    AddMenu(popup, page == "回收站" ? "还原" : "移到回收站", page == "回收站" ? Restore : Delete);
+                    AddMenu(popup, page == "回收站" ? "还原" : "移到回收站", page == "回收站" ? Restore : TrashSelection);
                     popup.IsOpen = true;
                 }, "more", "plain");
                 bar.Children.Add(more);
@@ -154,22 +154,23 @@ namespace dramelio {
                 if (!selection.Contains(file)) { selection.Clear(); selection.Add(file); selected = file; }
                 menu.Items.Clear();
                 if (selection.Count == 1) {
-                    AddMenu(menu, file.IsFolder ? "打开" : "预览", OpenSelected);
-                    if (file.Path != ActiveDrive.Root.Path || !page.Contains("云")) AddMenu(menu, "定位到目录", () => RevealRemote(data.Jobs.First(j => j.Destination == file.Parent && j.Name == file.Name)));
-                    AddMenu(menu, "重命名", Rename);
+                    AddMenu(menu, file.IsFolder ? "打开" : "预览", () => OpenEntry(file));
+                    // Only a file that a job brought in can be found again through that job.
+                    var origin = data.Jobs.FirstOrDefault(j => j.Destination == file.Parent && j.Name == file.Name);
+                    if (origin != null && (file.Path != ActiveDrive.Root.Path || !page.Contains("云"))) AddMenu(menu, "定位到目录", () => RevealRemote(origin));
+                    AddMenu(menu, "重命名", () => Rename(file));
                 }
-                if (ActiveDrive.Protocol != "Local" && (file.Path.Length >= 256 || file.FullName.Contains(':')) && selection.Count == 1) {
-                    AddMenu(menu, "同步受阻：路径超过 256 字符", () => data.Log("路径超过此连接可接受的长度", Severity.Warning, "文件"));
+                if (ActiveDrive.Provider != "本地文件夹" && (file.Path.Length >= 256 || file.Path.Contains(':')) && selection.Count == 1) {
+                    AddMenu(menu, "同步受阻：路径超过 256 字符", () => data.Log("路径超过此连接可接受的长度", Severity.Warn, "文件"));
                 }
-                if (selection.Count == 1) AddMenu(menu, "属性", Properties);
+                if (selection.Count == 1) AddMenu(menu, "属性", () => { detailsShown = true; Refresh(true); });
                 menu.Items.Add(new Separator());
                 var transfer = data.Jobs.FirstOrDefault(j => j.Destination != null && selection.Contains(j.Destination));
-                if (transfer != null && (transfer.Status == "已失败" || transfer.Pause.Contains("被占用"))) AddMenu(menu, "重试或解除占用", () => RevealRemote(transfer));
+                if (transfer != null && (transfer.State == "失败" || transfer.Reason.Contains("被占用"))) AddMenu(menu, "重试或解除占用", () => RevealRemote(transfer));
                 // Free space is SpaceMB minus UsedMB, floored at 0. A SpaceMB of 0 skips the
                 // check. For example, with 1000 MB of space and 900 MB used, any selected item of
                 // 100 MB or more triggers the entry.
-                if (ActiveDrive.SpaceMB > 0 && selection.Any(f => f.BytesMB >= Math.Max(0, ActiveDrive.SpaceMB - ActiveDrive.UsedMB))) AddMenu(menu, "空间不足：已暂停传输并清理残留分片", () => data.Log(ActiveDrive.Name + " 空间不足", Severity.Warning, "文件"));
-                if ((file.IsFolder && File.Exists(Path.Combine(data.Jobs.First(j => j.MirrorFolder == file).Source.FullName, ".dramelio.fmf")))) AddMenu(menu, "照本同步非空目录已阻止", () => data.Log("照本同步阻止删除非空目录：" + file.Name, Severity.Blocked, "文件"));
+                if (ActiveDrive.SpaceMB > 0 && selection.Any(f => f.BytesMB >= Math.Max(0, ActiveDrive.SpaceMB - ActiveDrive.UsedMB))) AddMenu(menu, "空间不足：已暂停传输并清理残留分片", () => data.Log(ActiveDrive.Name + " 空间不足", Severity.Warn, "文件"));
             }
             build();
             // The status gives screen readers the Enter action for this item.
@@ -197,6 +198,38 @@ namespace dramelio {
             var on = !selection.All(f => f.Starred);
             foreach (var f in selection) f.Starred = on;
             Done(on ? "已加星标" : "已取消星标", "文件");
+        }
+        void ToggleHidden() {
+            // As with stars, a mixed selection hides every item.
+            var on = !selection.All(f => f.Hidden);
+            foreach (var f in selection) f.Hidden = on;
+            Done(on ? "已隐藏" : "已取消隐藏", "文件");
+        }
+        void ToggleLock() {
+            var on = !selection.All(f => f.LockHours > 0);
+            foreach (var f in selection) f.LockHours = on ? 24 : 0;
+            Done(on ? "已锁定 24 小时" : "已解除锁定", "文件");
+        }
+        /// <summary>
+        /// One archive of the whole selection goes into the current folder, renamed on a clash.
+        /// </summary>
+        void Compress() {
+            var name = Workspace.AvailableName(folder, (selection.Count == 1 ? Entry.Stem(selected) : "压缩包") + ".zip", false);
+            folder.Add(name, false, selection.Sum(f => f.BytesMB));
+            Done("已压缩为 " + name, "文件");
+        }
+        void Restore() {
+            foreach (var item in data.Trash.Where(r => selection.Contains(r.File)).ToArray()) data.Restore(item);
+            Done("已还原所选项目", "回收站");
+        }
+        /// <summary>
+        /// Paused and failed uploads into the active drive run again; ToggleTask checks a failed
+        /// one against the daily quota first.
+        /// </summary>
+        void ResumeUpload() {
+            var unfinished = data.Jobs.Where(j => j.Kind == "上传" && j.TargetDrive == ActiveDrive && (j.State == "已暂停" || j.State == "失败")).ToList();
+            foreach (var job in unfinished) ToggleTask(job);
+            Notify(unfinished.Count == 0 ? "没有未完成的上传" : "已续传 " + unfinished.Count(j => j.State == "进行中") + " 项上传");
         }
         IEnumerable<Transfer> ScopedJobs() {
             if (page == "云下载") return data.Jobs.Where(j => j.Kind == "云下载" && j.TargetDrive == ActiveDrive);

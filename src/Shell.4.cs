@@ -115,7 +115,7 @@ namespace dramelio
                         // Deferred check at run time: the folder must still exist on the same
                         // drive, with no item of that name.
                         if (!data.Folders.Contains(dest) || dest.Drive != targetDrive || dest.Has(f.Name)) return "目标位置可能变化，请检查文件列表。";
-                        dest.Add(f.Name, f.MB); return null;
+                        dest.Add(f.Name, false, f.MB); return null;
                     });
             }
             catch (IOException) { Notify("无法读取所选文件的信息，请重新选择"); return; }
@@ -152,9 +152,9 @@ namespace dramelio
             Action refresh = () =>
             {
                 string text = searchBox.Text.Trim();
-                breadcrumb.Text = place == data.Root ? "全部离线文件" : place.Path;
+                breadcrumb.Text = place == null ? "全部离线文件" : place.Path;
                 list.Items.Clear();
-                var directories = Picked<string>(filters) == "我的星标" ? allowed.Where(x => starred.Contains(x)) : allowed;
+                var directories = Picked<string>(filters) == "我的星标" ? allowed.Where(x => x.Starred) : allowed;
                 // Only direct children of place are listed. The up button walks to parents and
                 // stops at a root.
                 foreach (var x in directories.Where(x => x.Parent == place && HasText(x.Name, text)))
@@ -318,7 +318,7 @@ namespace dramelio
             // Windows-safe name: not blank, no leading or trailing whitespace, and no trailing
             // dot.
             bool valid(string name) { return !string.IsNullOrWhiteSpace(name) && name == name.Trim() && !name.EndsWith(".", StringComparison.Ordinal); }
-            string finalExtension(Entry file) { return file.Type == "文件夹" ? "" : file.Ext; }
+            string finalExtension(Entry file) { return file.IsFolder ? "" : Path.GetExtension(file.Name); }
         }
 
         private void TrashSelection()
@@ -361,7 +361,7 @@ namespace dramelio
         private FrameworkElement DriveSettings()
         {
             Drive d = ActiveDrive;
-            Options opt = data.Options(d);
+            DriveOptions opt = data.Options(d);
             StackPanel page = Ui.Stack(
                 Group("网盘账户", ItemRow("服务与空间", d.Provider + "  /  " + d.Role, Ui.Text(d.Name, 13, "Text", true)),
                     ItemRow("网盘权益", d.CloudTasks ? "115 演示账号的服务商权益" : "服务商权益由当前账号提供", Ui.Badge(d.CloudTasks ? "会员示例" : "普通账号", d.CloudTasks ? "Gold" : "Blue"))),
@@ -371,7 +371,7 @@ namespace dramelio
             if (d.CloudTasks)
             {
                 // Candidates are root folders and direct children of starred folders.
-                List<Entry> dirs = data.Folders.Where(x => x.Parent == null || starred.Contains(x.Parent)).ToList();
+                List<Entry> dirs = data.Folders.Where(x => x.Parent == null || x.Parent.Starred).ToList();
                 // Falls back to the drive root when the stored folder is not among the candidates.
                 Entry dest = dirs.Contains(opt.RemoteFolder) ? opt.RemoteFolder : d.Root;
                 page.Children.Add(Group("云下载",
@@ -385,7 +385,7 @@ namespace dramelio
                         value => { opt.ShareDays = value; Done("已记住默认有效期", "设置"); }, 152))));
             }
             page.Children.Add(Group("桌面与扩展",
-                ItemRow("dramelio 会员", "管理桌面方案、连接和挂载额度。", Ui.ActionButton("会员中心", Membership, "crown", "surface")),
+                ItemRow("dramelio 会员", "管理桌面方案、连接和挂载额度。", Ui.ActionButton("会员中心", () => OpenMemberTab(MemberTabs[0]), "crown", "surface")),
                 ItemRow("扩展", "已安装 0 个插件。", Ui.ActionButton("查看扩展", () => Notify("这是关于扩展的演示路径"), "grid", "surface"))));
             return AdminPage("网盘设置", null, Ui.Text(d.Name + "  /  账户与功能偏好", 13, "Muted"), page);
         }

@@ -155,6 +155,42 @@ namespace dramelio
                 () => ConnectAdded(kind, provider, name));
         }
 
+        /// <summary>
+        /// Lists the cloud providers or the protocols, by the chosen kind, and names the
+        /// connection after the first of them.
+        /// </summary>
+        private void ConnectChoicesChanged(ComboBox kind, ComboBox provider, TextBox name)
+        {
+            string[] choices = Picked<string>(kind) == "云盘服务" ? Providers : Protocols;
+            provider.Items.Clear();
+            foreach (string choice in choices) provider.Items.Add(new ComboBoxItem { Content = choice, Tag = choice, ToolTip = choice });
+            provider.SelectedIndex = 0;
+            name.Text = choices[0];
+        }
+
+        private void ConnectKindChanged(ComboBox kind, ComboBox provider, TextBox name) { ConnectChoicesChanged(kind, provider, name); }
+
+        /// <summary>
+        /// Clearing the list also raises this, with nothing selected.
+        /// </summary>
+        private void ConnectProviderChanged(ComboBox kind, ComboBox provider, TextBox name) { if (provider.SelectedItem != null) name.Text = Picked<string>(provider); }
+
+        /// <summary>
+        /// The name is required and unique ignoring case, and the plan limit is checked again.
+        /// The new drive is empty and takes the next hue in turn.
+        /// </summary>
+        private string AcceptConnect(ComboBox kind, ComboBox provider, TextBox name)
+        {
+            string value = name.Text.Trim();
+            if (value == "") return "请输入显示名称。";
+            if (data.Drives.Any(d => d.Name.Equals(value, StringComparison.OrdinalIgnoreCase))) return "已有同名网盘连接。";
+            if (data.Drives.Count >= Account.Plan.DriveLimit) return "已达到当前方案的网盘数量上限。";
+            data.AddDrive(value, Picked<string>(provider), Picked<string>(kind), new[] { "Blue", "Teal", "Violet", "Gold" }[data.Drives.Count % 4]);
+            return null;
+        }
+
+        private void ConnectAdded(ComboBox kind, ComboBox provider, TextBox name) { Done("已连接网盘 · " + name.Text.Trim(), "网盘"); }
+
         private void AddMount()
         {
             if (data.Mounts.Count >= Account.Plan.MountLimit)

@@ -79,7 +79,7 @@ namespace dramelio {
                 // Each step multiplies or divides by 1.25, for example 100% → 125% → 156%. The
                 // limits match the clamp in render.
                 controls.Children.Add(Ui.ActionButton("缩小", () => { zoom = Math.Max(0.25, zoom / 1.25); render(false); })); controls.Children.Add(Ui.ActionButton("放大", () => { zoom = Math.Min(4, zoom * 1.25); render(false); })); controls.Children.Add(Ui.ActionButton("适应窗口", () => render(true)));
-                controls.Children.Add(Ui.ActionButton(isDoc ? "另存 PDF" : "另存图片", () => ExportSample(win, file.Sample, isDoc ? "攻略手册.pdf" : "潮汐记录.png"), "download", "plain"));
+                controls.Children.Add(Ui.ActionButton(isDoc ? "另存 PDF" : "另存图片", () => ExportSample(win, isDoc ? "guide.pdf" : file.Sample, isDoc ? "攻略手册.pdf" : "潮汐记录.png"), "download", "plain"));
                 render(true);
                 // Every resize refits the image, which discards any manual zoom level.
                 host.SizeChanged += (s, e) => render(true);
@@ -158,6 +158,16 @@ namespace dramelio {
             win.Closed += (s, e) => { timer.Stop(); if (media != null) media.Source = null; if (temp != null) try { File.Delete(temp); } catch (IOException) { } };
             win.Show();
         }
+
+        /// <summary>
+        /// Stars or unstars the one previewed file, as ToggleStars does for the selection.
+        /// </summary>
+        private void ToggleStar(Entry file) {
+            file.Starred = !file.Starred;
+            Done(file.Starred ? "已加星标" : "已取消星标", "文件");
+        }
+
+        private static string Clock(TimeSpan time) { return time.ToString("m\\:ss"); }
 
         /// <summary>
         /// Cancelling the dialog returns with nothing written. IO and access errors become a notice
@@ -281,9 +291,9 @@ namespace dramelio {
                 bool atReadOnly = guest ? Admin.GuestReadOnly : account ? Admin.AccountReadOnly : chosen.ReadOnly;
                 result.Children.Add(InfoBand("访问根目录：" + AccessRoot(root) + "；权限：" + (atReadOnly ? "只读" : "读写") + "。"));
                 int count = 0;
-                // The "/" suffix keeps a root like /a from matching /ab, while the root path
+                // The " / " separator keeps a root named a from matching ab, while the root path
                 // itself still matches. The listing stops after six entries.
-                foreach (Entry file in AllFiles().Where(f => root == null || f.Path == root.Path || f.Path.StartsWith(root.Path + "/", StringComparison.Ordinal))) { result.Children.Add(Ui.Gap(ItemRow(file.Name, file.Path + "；" + Workspace.Category(file), Ui.Badge(atReadOnly ? "只读" : "读写", atReadOnly ? "Gold" : "Good")), 0, 0, 0, 7)); if (++count == 6) break; }
+                foreach (Entry file in data.Files.Where(f => root == null || f.Path == root.Path || f.Path.StartsWith(root.Path + " / ", StringComparison.Ordinal))) { result.Children.Add(Ui.Gap(ItemRow(file.Name, file.Path + "；" + Workspace.Category(file), Ui.Badge(atReadOnly ? "只读" : "读写", atReadOnly ? "Gold" : "Good")), 0, 0, 0, 7)); if (++count == 6) break; }
             };
             identity.SelectionChanged += (s, e) => query();
             query();

@@ -66,7 +66,7 @@ namespace dramelio
                 Group("版本记录",
                     ItemRow("2.0 · 单盘空间", "增加单盘浏览、云下载、分享转存与回收站。", Ui.ActionButton("查看版本记录", delegate { ReadDialog("版本记录", Ui.Stack(FieldText("2.0 · 单盘空间", "按网盘能力提供文件、媒体、分享与回收站，任务汇总到全局队列。"), FieldText("1.1 · 管理中心", "新增九个管理入口、六类设置、实时与归档日志，以及演示账户和方案联动。"), FieldText("1.0 · 工作区", "工作台、文件浏览、网盘连接、传输、挂载和备份。"))); }, "history"))),
                 InfoBand("网盘连接、服务和账户使用本地示例。启动偏好由你选择保存，日志文件由你选择导出。", "info"));
-            return AdminPage("关于listx", null, null, card);
+            return AdminPage("关于 dramelio", null, null, card);
         }
 
         private DesktopPreferences Pref { get { return data.Preferences; } }
