@@ -375,7 +375,7 @@ namespace dramelio
                 // Falls back to the drive root when the stored folder is not among the candidates.
                 Entry dest = dirs.Contains(opt.RemoteFolder) ? opt.RemoteFolder : d.Root;
                 page.Children.Add(Group("云下载",
-                    ItemRow("默认保存目录", dest.Path, Edit("更改目录", () => SelectDirectory(dirs, dest, x => { dest = x; data.Log("默认云下载目录已更改", Severity.Info, d.Name); Done("默认目录已更新", "设置"); }))),
+                    ItemRow("默认保存目录", dest.Path, Edit("更改目录", () => SelectDirectory(dirs, dest, x => { opt.RemoteFolder = x; data.Log("默认云下载目录已更改", Severity.Info, d.Name); Done("默认目录已更新", "设置"); }))),
                     ItemRow("跳过重复链接", "已有进行中、已暂停或已完成的同链接任务时跳过。", Switch("跳过重复链接", opt.SkipDuplicate,
                         value => { opt.SkipDuplicate = value; Done(value ? "已启用重复链接检查" : "已停用重复链接检查", "设置"); }))));
             }
@@ -386,7 +386,7 @@ namespace dramelio
             }
             page.Children.Add(Group("桌面与扩展",
                 ItemRow("dramelio 会员", "管理桌面方案、连接和挂载额度。", Ui.ActionButton("会员中心", () => OpenMemberTab(MemberTabs[0]), "crown", "surface")),
-                ItemRow("扩展", "已安装 0 个插件。", Ui.ActionButton("查看扩展", () => Notify("这是关于扩展的演示路径"), "grid", "surface"))));
+                ItemRow("扩展", "已安装 0 个插件。", Ui.ActionButton("查看扩展", () => Navigate("扩展", d.Root), "grid", "surface"))));
             return AdminPage("网盘设置", null, Ui.Text(d.Name + "  /  账户与功能偏好", 13, "Muted"), page);
         }
         private TextBox Input(string label, string value)

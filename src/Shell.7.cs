@@ -96,7 +96,7 @@ namespace dramelio {
                 Ui.Put(stage, media, 0, 0); media.Opacity = 0;
                 TextBlock message = Ui.Text("就绪", 12, "Muted");
                 play = Ui.ActionButton("播放", () => {
-                    if (playing) { media.Pause(); playing = false; } else { media.Play(); playing = true; }
+                    if (playing) { media.Pause(); playing = false; } else { media.Play(); playing = true; media.Opacity = 1; }
                     play.Content = playing ? "暂停" : "播放";
                 }, null, "primary");
                 // Eight seconds is used as the range until MediaOpened reports the real duration.
@@ -125,10 +125,13 @@ namespace dramelio {
                     seek.Value = dragging ? seek.Value : position.TotalSeconds;
                     if (!dragging && media.NaturalDuration.HasTimeSpan) syncing = false;
                     status.Text = Clock(position) + " / " + Clock(media.NaturalDuration.HasTimeSpan ? media.NaturalDuration.TimeSpan : TimeSpan.FromSeconds(8));
+                    // The caption switches at the 4-second mark.
+                    sub.Text = position.TotalSeconds < 4 ? "近岸等深线" : "潮间带观测记录";
                 };
                 media.MediaOpened += (s, e) => {
                     ready = true; seek.Maximum = media.NaturalDuration.HasTimeSpan ? media.NaturalDuration.TimeSpan.TotalSeconds : 8;
                     message.Text = video ? "视频就绪" : "音频就绪";
+                    timer.Start();
                 };
                 media.MediaFailed += (s, e) => { ready = false; play.IsEnabled = false; message.Text = "样片无法预览"; };
                 // At the end, playback rewinds to the start and the button resets, so the next

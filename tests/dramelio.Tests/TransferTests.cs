@@ -30,7 +30,7 @@ public class TransferTests
     }
 
     [Fact]
-    public void QueuedCopyLandsInItsTarget()
+    public void QueuedCopyLandsInItsTargetAndDownloadsFinish()
     {
         var data = new Workspace();
         var copy = data.Jobs.Single(j => j.Kind == "复制");
@@ -41,6 +41,10 @@ public class TransferTests
         Assert.True(office.Has("品牌素材包.zip"));
         Assert.True(DriveNamed(data, "百度网盘").Root.Has("品牌素材包.zip"));
         Assert.False(copy.Advance(60));
+
+        var download = data.Jobs.Single(j => j.Kind == "下载");
+        Assert.True(Finish(data, download));
+        Assert.Equal("已完成", download.State);
     }
 
     [Fact]
