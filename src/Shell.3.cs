@@ -146,24 +146,23 @@ namespace dramelio {
             var item = new System.Windows.Controls.MenuItem { Header = label }; item.Click += (s, e) => act(); menu.Items.Add(item);
         }
         System.Windows.Controls.ContextMenu SingleFileMenu(Entry file) {
-            var menu = new System.Windows.Controls.ContextMenu();
-            // The menu is rebuilt both when it is created and on every Opened. Right-clicking an
-            // item outside the selection replaces the selection with that item alone.
-            // Right-clicking inside a multi-selection keeps the whole selection.
+            // fw builds the file actions; the entries it lacks follow them.
+            var actions = new fw { menu = new System.Windows.Controls.ContextMenu(), alq = this, file = file };
+            var menu = actions.menu;
+            // The menu is rebuilt both when it is created and on every Opened. Only opening it on
+            // an item outside the selection replaces the selection with that item alone; building
+            // the list never does. Right-clicking inside a multi-selection keeps the whole
+            // selection.
             void build() {
-                if (!selection.Contains(file)) { selection.Clear(); selection.Add(file); selected = file; }
-                menu.Items.Clear();
+                actions.alr();
                 if (selection.Count == 1) {
-                    AddMenu(menu, file.IsFolder ? "打开" : "预览", () => OpenEntry(file));
                     // Only a file that a job brought in can be found again through that job.
                     var origin = data.Jobs.FirstOrDefault(j => j.Destination == file.Parent && j.Name == file.Name);
                     if (origin != null && (file.Path != ActiveDrive.Root.Path || !page.Contains("云"))) AddMenu(menu, "定位到目录", () => RevealRemote(origin));
-                    AddMenu(menu, "重命名", () => Rename(file));
                 }
                 if (ActiveDrive.Provider != "本地文件夹" && (file.Path.Length >= 256 || file.Path.Contains(':')) && selection.Count == 1) {
                     AddMenu(menu, "同步受阻：路径超过 256 字符", () => data.Log("路径超过此连接可接受的长度", Severity.Warn, "文件"));
                 }
-                if (selection.Count == 1) AddMenu(menu, "属性", () => { detailsShown = true; Refresh(true); });
                 menu.Items.Add(new Separator());
                 var transfer = data.Jobs.FirstOrDefault(j => j.Destination != null && selection.Contains(j.Destination));
                 if (transfer != null && (transfer.State == "失败" || transfer.Reason.Contains("被占用"))) AddMenu(menu, "重试或解除占用", () => RevealRemote(transfer));
@@ -174,7 +173,10 @@ namespace dramelio {
             }
             build();
             // The status gives screen readers the Enter action for this item.
-            menu.Opened += (s, e) => { build(); AutomationProperties.SetItemStatus(menu, file.IsFolder ? "文件夹：Enter 打开。" : "文件：Enter 预览。"); };
+            menu.Opened += (s, e) => {
+                if (!selection.Contains(file)) { selection.Clear(); selection.Add(file); selected = file; }
+                build(); AutomationProperties.SetItemStatus(menu, file.IsFolder ? "文件夹：Enter 打开。" : "文件：Enter 预览。");
+            };
             return menu;
         }
         void FilterDialog() {
