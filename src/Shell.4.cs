@@ -154,10 +154,11 @@ namespace dramelio
                 string text = searchBox.Text.Trim();
                 breadcrumb.Text = place == null ? "全部离线文件" : place.Path;
                 list.Items.Clear();
-                var directories = Picked<string>(filters) == "我的星标" ? allowed.Where(x => x.Starred) : allowed;
-                // Only direct children of place are listed. The up button walks to parents and
-                // stops at a root.
-                foreach (var x in directories.Where(x => x.Parent == place && HasText(x.Name, text)))
+                string source = Picked<string>(filters);
+                var directories = source == "我的星标" ? allowed.Where(x => x.Starred) : source == "最近使用" ? recentDestinations.Where(allowed.Contains) : allowed;
+                // Only direct children of place are listed, except that 最近使用 lists every recent
+                // folder. The up button walks to parents and stops at a root.
+                foreach (var x in directories.Where(x => (source == "最近使用" || x.Parent == place) && HasText(x.Name, text)))
                     list.Items.Add(new ListBoxItem { Content = x.Name + "  ·  " + x.Children.Count + " 个项目", Tag = x });
                 // The placeholder has no Tag. Selecting it leaves chosen unset, and confirming
                 // asks for a folder.
@@ -177,13 +178,21 @@ namespace dramelio
             // empty.
             filters.SelectionChanged += (_, __) => { place = allowed.Contains(chosen) ? chosen : allowed.FirstOrDefault(x => x.Parent == null) ?? allowed[0]; chosen = null; refresh(); };
             searchBox.TextChanged += (_, __) => refresh();
+            // A double-click opens a listed folder; from 最近使用 it goes back to 目录层级 to list
+            // the folder's children.
+            list.MouseDoubleClick += (_, __) =>
+            {
+                if (!(list.SelectedItem is ListBoxItem item && item.Tag is Entry x)) return;
+                place = chosen = x;
+                if (Picked<string>(filters) == "最近使用") filters.SelectedIndex = 0; else refresh();
+            };
             // Fills the list before the form is shown.
             refresh();
             Button up = Ui.ActionButton("上一级", () => { if (place.Parent != null) { place = place.Parent; refresh(); } }, "up", "surface");
             ShowForm("选择目标目录", "选择此目录", Ui.Stack(
                 Field("查找目录", searchBox), Field("目录来源", filters),
                 Ui.Row(up, Ui.Gap(breadcrumb, 8, 0, 0, 0)), Ui.Gap(list, 0, 8, 0, 8), hint),
-                () => { chosen = list.SelectedItem is ListBoxItem item ? item.Tag as Entry : null; if (chosen == null) return "请选择一个目标文件夹。"; apply(chosen); return null; }, () => { }, false, 570);
+                () => { chosen = list.SelectedItem is ListBoxItem item ? item.Tag as Entry : null; if (chosen == null) return "请选择一个目标文件夹。"; recentDestinations.Remove(chosen); recentDestinations.Insert(0, chosen); apply(chosen); return null; }, () => { }, false, 570);
         }
 
         #endregion
@@ -370,8 +379,8 @@ namespace dramelio
                     ItemRow("播放设置", "幻灯片间隔、循环方式与字幕编码。", Edit("播放设置", EditMedia))));
             if (d.CloudTasks)
             {
-                // Candidates are root folders and direct children of starred folders.
-                List<Entry> dirs = data.Folders.Where(x => x.Parent == null || x.Parent.Starred).ToList();
+                // Candidates are this drive's folders, the list that 新建云下载 offers.
+                List<Entry> dirs = data.Folders.Where(x => ReferenceEquals(x.Drive, d)).ToList();
                 // Falls back to the drive root when the stored folder is not among the candidates.
                 Entry dest = dirs.Contains(opt.RemoteFolder) ? opt.RemoteFolder : d.Root;
                 page.Children.Add(Group("云下载",
