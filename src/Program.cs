@@ -59,7 +59,9 @@ namespace dramelio
                 body.Children.Add(Ui.Pad(Ui.Box(header, "Soft", null, 0, 0), 12, 0));
             }
 
-            ListBox list = new ListBox { SelectionMode = SelectionMode.Extended };
+            // Rows stretch to the list's width and tiles wrap to it, so nothing scrolls sideways.
+            ListBox list = new ListBox { SelectionMode = SelectionMode.Extended, HorizontalContentAlignment = HorizontalAlignment.Stretch, Background = Ui.BrushOf("Card") };
+            ScrollViewer.SetHorizontalScrollBarVisibility(list, ScrollBarVisibility.Disabled);
             Ui.Name(list, "文件列表");
             fileList = list;
             if (tiles)

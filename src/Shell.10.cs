@@ -29,7 +29,7 @@ internal sealed partial class Shell : Window
         Ui.Put(inner, Ui.Glyph("search", 16, "Muted"), 0);
         search = new TextBox
         {
-            BorderThickness = new Thickness(0), Background = Brushes.Transparent, MinHeight = 24, Padding = new Thickness(0),
+            BorderThickness = new Thickness(0), Background = Brushes.Transparent, Foreground = Ui.BrushOf("Text"), CaretBrush = Ui.BrushOf("Text"), MinHeight = 24, Padding = new Thickness(0),
             FontSize = 12.5, VerticalContentAlignment = VerticalAlignment.Center,
             Text = page == "搜索结果" || page == "本盘搜索" || RecordSearch ? query : ""
         };

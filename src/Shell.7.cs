@@ -59,7 +59,7 @@ namespace dramelio {
                 // already set by the zoom buttons is kept. The page index is clamped to 1–4 before
                 // loading, so stepping past either end stays on the first or last page.
                 Action<bool> render = reset => {
-                    if (isDoc) { index = Math.Max(1, Math.Min(4, index)); image.Source = SampleImage("page-" + index + ".png"); status.Text = "第 " + index + " 页 / 共 4 页   " + Math.Round(zoom * 100) + "%"; }
+                    if (isDoc) { index = Math.Max(1, Math.Min(4, index)); image.Source = SampleImage("page-" + index + ".png"); }
                     else image.Source = SampleImage("tide.png");
                     double width = image.Source.Width, height = image.Source.Height;
                     // Before layout the viewer reports no size, so fitting is skipped and the
@@ -73,7 +73,8 @@ namespace dramelio {
                         zoom = Math.Max(0.25, Math.Min(4, zoom));
                         image.Width = width * zoom; image.Height = height * zoom;
                     }
-                    if (!isDoc) status.Text = "比例 4:3   " + Math.Round(zoom * 100) + "%";
+                    // The label is written after the fit, so it shows the zoom just applied.
+                    status.Text = (isDoc ? "第 " + index + " 页 / 共 4 页   " : "比例 4:3   ") + Math.Round(zoom * 100) + "%";
                 };
                 if (isDoc) { controls.Children.Add(Ui.IconButton("上一页", "back", () => { index--; render(true); }, "Muted")); controls.Children.Add(Ui.IconButton("下一页", "forward", () => { index++; render(true); }, "Muted")); }
                 // Each step multiplies or divides by 1.25, for example 100% → 125% → 156%. The
