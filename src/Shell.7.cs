@@ -135,9 +135,9 @@ namespace dramelio {
                     timer.Start();
                 };
                 media.MediaFailed += (s, e) => { ready = false; play.IsEnabled = false; message.Text = "样片无法预览"; };
-                // At the end, playback rewinds to the start and the button resets, so the next
-                // Play begins from the beginning.
-                media.MediaEnded += (s, e) => { playing = false; play.Content = "播放"; media.Position = TimeSpan.Zero; };
+                // At the end, playback pauses, rewinds to the start and the button resets, so the
+                // next Play begins from the beginning.
+                media.MediaEnded += (s, e) => { playing = false; media.Pause(); play.Content = "播放"; media.Position = TimeSpan.Zero; };
                 try {
                     // The player is given a file URI, so the embedded sample is copied to a temp
                     // file. The GUID keeps simultaneous previews from sharing a file, and the
@@ -288,11 +288,16 @@ namespace dramelio {
                 bool account = name.StartsWith("账户");
                 DavUser chosen = Admin.DavUsers.FirstOrDefault(u => ("独立用户 · " + u.Name) == name);
                 // Individual users have no separate allow switch; existing in the list is enough
-                // for access.
-                bool atAllowed = guest ? Admin.GuestAccess : account ? Admin.AccountAccess : chosen != null;
-                if (!atAllowed) { result.Children.Add(Ui.Empty("lock", "该身份不可访问", "请先在目录权限中启用对应身份。")); return; }
+                // for access. The account identity also needs a signed-in account.
+                bool atAllowed = guest ? Admin.GuestAccess : account ? Admin.AccountAccess && Account.SignedIn : chosen != null;
+                // With 访问日志 on, each preview is logged: refused or disabled access as Error,
+                // granted access as Warn.
+                void log(string summary, Severity level) { if (Admin.DavLog) data.Log(name + " · " + summary, level, "WebDAV"); }
+                if (!Admin.DavEnabled) { result.Children.Add(Ui.Empty("lock", "服务已停用", "启用演示服务后可预览目录。")); log("服务已停用", Severity.Error); return; }
+                if (!atAllowed) { result.Children.Add(Ui.Empty("lock", "该身份不可访问", "请先在目录权限中启用对应身份。")); log("访问被拒绝", Severity.Error); return; }
                 Entry root = guest ? Admin.GuestRoot : account ? Admin.AccountRoot : chosen.Root;
                 bool atReadOnly = guest ? Admin.GuestReadOnly : account ? Admin.AccountReadOnly : chosen.ReadOnly;
+                log(AccessRoot(root) + " · " + (atReadOnly ? "只读" : "读写"), Severity.Warn);
                 result.Children.Add(InfoBand("访问根目录：" + AccessRoot(root) + "；权限：" + (atReadOnly ? "只读" : "读写") + "。"));
                 int count = 0;
                 // The " / " separator keeps a root named a from matching ab, while the root path
