@@ -291,13 +291,6 @@ internal sealed partial class Shell : Window
             list, true);
     }
 
-    private static MenuItem ShareMenuItem(string header, Action action)
-    {
-        var item = new MenuItem { Header = header };
-        item.Click += (s, e) => action();
-        return item;
-    }
-
     private void ShareDetails(Share share)
     {
         ReadDialog("分享详情", Ui.Stack(
