@@ -292,7 +292,7 @@ namespace dramelio
                     // it. Folders get none.
                     result = result.Replace("{n}", number).Replace("{name}", Entry.Stem(items[i])) + finalExtension(items[i]);
                     bool invalid = result.IndexOfAny(Path.GetInvalidFileNameChars()) >= 0 || !valid(result);
-                    bool duplicate = !invalid && items[i].Parent.Has(result, items[i]);
+                    bool duplicate = !invalid && taken(items[i], result);
                     preview.Items.Add((invalid ? "名称不能用于 Windows 文件：" : duplicate ? "目标位置已有该名称：" : "") + items[i].Name + "  →  " + result);
                 }
             };
@@ -310,14 +310,15 @@ namespace dramelio
                         .Replace("{n}", (i + 1).ToString("00"))
                         .Replace("{name}", Entry.Stem(items[i])) + finalExtension(items[i]);
                     if (result.IndexOfAny(Path.GetInvalidFileNameChars()) >= 0 || !valid(result)) return "重命名结果包含 Windows 不允许的名称。";
-                    if (items[i].Parent.Has(result)) return "重命名后会与现有项目重名。";
+                    if (taken(items[i], result)) return "重命名后会与现有项目重名。";
                     changes.Add(Tuple.Create(items[i], result));
                 }
                 // Results are compared as parent path plus name, ignoring case. Two items in
                 // different folders may end up with the same name, but two in one folder may not.
-                var used = new HashSet<Tuple<Entry, string>>(changes);
+                // A renamed sibling gives up its old name, so swaps pass.
+                var used = new HashSet<Entry>(changes.Select(x => x.Item1));
                 if (changes.Select(x => x.Item1.Parent.Path + '\\' + x.Item2).Distinct(StringComparer.OrdinalIgnoreCase).Count() != changes.Count ||
-                    changes.Any(x => x.Item1.Parent.Children.Any(o => !used.Contains(Tuple.Create(o, o.Name)) && o.Name.Equals(x.Item2, StringComparison.OrdinalIgnoreCase)))) return "重命名结果将重复。";
+                    changes.Any(x => x.Item1.Parent.Children.Any(o => !used.Contains(o) && o.Name.Equals(x.Item2, StringComparison.OrdinalIgnoreCase)))) return "重命名结果将重复。";
                 // Renames are applied only after every check has passed, so a rejected batch
                 // leaves all names unchanged.
                 foreach (var change in changes) change.Item1.Rename(change.Item2);
@@ -328,6 +329,8 @@ namespace dramelio
             // dot.
             bool valid(string name) { return !string.IsNullOrWhiteSpace(name) && name == name.Trim() && !name.EndsWith(".", StringComparison.Ordinal); }
             string finalExtension(Entry file) { return file.IsFolder ? "" : Path.GetExtension(file.Name); }
+            // A name clashes only with a sibling outside the batch: a renamed item gives its name up.
+            bool taken(Entry file, string name) { return file.Parent.Children.Any(o => !items.Contains(o) && o.Name.Equals(name, StringComparison.OrdinalIgnoreCase)); }
         }
 
         private void TrashSelection()
