@@ -358,13 +358,13 @@ internal sealed partial class Shell : Window
                 var share = data.Shares.FirstOrDefault(sh => sh.Url.Equals(tokens[0], StringComparison.OrdinalIgnoreCase));
                 if (share == null || share.Status != "有效")
                 {
-                    errors.Add("第 " + (i + 1) + " 行没有有效的本地分享");
+                    errors.Add("第 " + LineNumber(input.Text, lines[i]) + " 行没有有效的本地分享");
                     continue;
                 }
                 // Shares without a code ignore any extra token on the line.
                 if (share.Code != "" && (tokens.Length < 2 || tokens[1].TrimStart('#') != share.Code))
                 {
-                    errors.Add("第 " + (i + 1) + " 行的访问码不匹配");
+                    errors.Add("第 " + LineNumber(input.Text, lines[i]) + " 行的访问码不匹配");
                     continue;
                 }
                 // A share listed on several lines is imported only once.
@@ -393,6 +393,12 @@ internal sealed partial class Shell : Window
     private static string[] Lines(string text)
     {
         return text.Split(new[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries).Select(s => s.Trim()).Where(s => s.Length != 0).Distinct(StringComparer.Ordinal).ToArray();
+    }
+
+    // A line of Lines() by its number in the user's own text, blank and repeated lines counted.
+    private static int LineNumber(string text, string line)
+    {
+        return Array.FindIndex(text.Split(new[] { "\r\n", "\r", "\n" }, StringSplitOptions.None), s => s.Trim() == line) + 1;
     }
 
     private static bool ValidRemote(string value)
@@ -427,7 +433,7 @@ internal sealed partial class Shell : Window
             var lines = Lines(links.Text);
             if (lines.Length == 0) return "请输入至少一个链接。";
             for (int i = 0; i < lines.Length; i++)
-                if (!ValidRemote(lines[i])) return "第 " + (i + 1) + " 行不是支持的任务链接。";
+                if (!ValidRemote(lines[i])) return "第 " + LineNumber(links.Text, lines[i]) + " 行不是支持的任务链接。";
             var target = this.Picked<Entry>(pick);
             if (!data.Folders.Contains(target)) return "目标目录已移除。";
             // A link counts as a duplicate only for a cloud-download job on the same drive with
