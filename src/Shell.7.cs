@@ -48,6 +48,7 @@ namespace dramelio {
             DispatcherTimer timer = new DispatcherTimer { Interval = TimeSpan.FromMilliseconds(240) };
             string temp = null;
             MediaElement media = null;
+            Button play = null;
             if (file.Sample == "guide" || file.Sample == "tide.png") {
                 bool isDoc = file.Sample == "guide";
                 int index = 1;
@@ -87,7 +88,6 @@ namespace dramelio {
             } else if (file.Sample == "shore.mp4" || file.Sample == "tide.wav") {
                 bool video = file.Sample == "shore.mp4";
                 bool playing = false, ready = false, dragging = false, syncing = false;
-                Button play = null;
                 // The still image sits beneath the player as a backdrop on the same grid cell.
                 Grid stage = Ui.Grid("*", "*"); stage.Background = Ui.BrushOf("#142E38"); host.Content = stage;
                 Ui.Put(stage, new Image { Source = SampleImage("tide.png"), Stretch = System.Windows.Media.Stretch.Uniform }, 0, 0);
@@ -155,7 +155,9 @@ namespace dramelio {
             win.Content = root;
             win.PreviewKeyDown += (s, e) => {
                 if (e.Key == Key.Escape) win.Close();
-                else if (e.Key == Key.Space && media != null) media.Play();
+                // Space plays through the play button, so its state and label follow, and is
+                // handled here so a focused button does not click again.
+                else if (e.Key == Key.Space && play != null && play.IsEnabled && "播放".Equals(play.Content)) { play.RaiseEvent(new RoutedEventArgs(Button.ClickEvent)); e.Handled = true; }
             };
             // The source is cleared before deleting so the player lets go of the temp file. If the
             // delete throws IOException, the file is left in the temp folder.
