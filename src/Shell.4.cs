@@ -316,9 +316,8 @@ namespace dramelio
                 // Results are compared as parent path plus name, ignoring case. Two items in
                 // different folders may end up with the same name, but two in one folder may not.
                 // A renamed sibling gives up its old name, so swaps pass.
-                var used = new HashSet<Entry>(changes.Select(x => x.Item1));
                 if (changes.Select(x => x.Item1.Parent.Path + '\\' + x.Item2).Distinct(StringComparer.OrdinalIgnoreCase).Count() != changes.Count ||
-                    changes.Any(x => x.Item1.Parent.Children.Any(o => !used.Contains(o) && o.Name.Equals(x.Item2, StringComparison.OrdinalIgnoreCase)))) return "重命名结果将重复。";
+                    changes.Any(x => taken(x.Item1, x.Item2))) return "重命名结果将重复。";
                 // Renames are applied only after every check has passed, so a rejected batch
                 // leaves all names unchanged.
                 foreach (var change in changes) change.Item1.Rename(change.Item2);
