@@ -146,15 +146,15 @@ namespace dramelio {
             var item = new System.Windows.Controls.MenuItem { Header = label }; item.Click += (s, e) => act(); menu.Items.Add(item);
         }
         System.Windows.Controls.ContextMenu SingleFileMenu(Entry file) {
-            // fw builds the file actions; the entries it lacks follow them.
-            var actions = new fw { menu = new System.Windows.Controls.ContextMenu(), alq = this, file = file };
+            // FileMenuActions builds the file actions; the entries it lacks follow them.
+            var actions = new FileMenuActions { menu = new System.Windows.Controls.ContextMenu(), shell = this, file = file };
             var menu = actions.menu;
             // The menu is rebuilt both when it is created and on every Opened. Only opening it on
             // an item outside the selection replaces the selection with that item alone; building
             // the list never does. Right-clicking inside a multi-selection keeps the whole
             // selection.
             void build() {
-                actions.alr();
+                actions.Build();
                 if (selection.Count == 1) {
                     // Only a file that a job brought in can be found again through that job.
                     var origin = data.Jobs.FirstOrDefault(j => j.Destination == file.Parent && j.Name == file.Name);

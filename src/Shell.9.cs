@@ -272,14 +272,14 @@ internal sealed partial class Shell : Window
             var text = Ui.Stack(Ui.Text(share.Name, 15, "Text", true), Ui.Gap(Ui.Text(share.Url + "   ·   " + (share.Expires.HasValue ? share.Expires.Value.ToString("yyyy-MM-dd") + " 到期" : "长期有效"), 12, "Muted", false), 0, 5, 0, 0));
             Ui.Put(row, Ui.Gap(text, 12, 0, 8, 0), 1, 0);
             var actions = Ui.Row(Ui.Badge(share.Status, share.Status == "有效" ? "Good" : "Gold"));
-            // dr copies the link with its code and ds builds the row's menu.
-            var links = new dr { share = share, aff = this };
-            var copy = Ui.ActionButton("复制链接", links.afl, "copy", "surface");
+            // ShareActions copies the link with its code and ShareMenu builds the row's menu.
+            var links = new ShareActions { share = share, shell = this };
+            var copy = Ui.ActionButton("复制链接", links.CopyLink, "copy", "surface");
             // Only valid shares can be copied.
             copy.IsEnabled = share.Status == "有效";
             actions.Children.Add(Ui.Gap(copy, 7, 0, 0, 0));
-            var tools = new ds { afr = links };
-            tools.more = Ui.IconButton("分享操作", "more", tools.afs, "Muted");
+            var tools = new ShareMenu { actions = links };
+            tools.more = Ui.IconButton("分享操作", "more", tools.Open, "Muted");
             actions.Children.Add(tools.more);
             Ui.Put(row, actions, 2, 0);
             list.Children.Add(Ui.Gap(Ui.Box(row, "Card", "Line", 13, 8), 0, 0, 0, 7));
