@@ -183,12 +183,12 @@ internal sealed partial class Shell : Window
     {
         var g = Ui.Grid(Rail ? "*" : "39,*,Auto");
         var glyph = custom ?? Ui.Glyph(icon, 18, current ? "Accent" : "Muted");
-        var icon_ = new ContentControl
+        var iconHost = new ContentControl
         {
             Content = glyph, HorizontalContentAlignment = HorizontalAlignment.Center,
             VerticalContentAlignment = VerticalAlignment.Center
         };
-        Ui.Put(g, icon_, 0);
+        Ui.Put(g, iconHost, 0);
         if (!Rail)
         {
             Ui.Put(g, Ui.Text(label, 13.5, current ? "Accent" : "Text", current), 1);

@@ -85,14 +85,14 @@ namespace dramelio
             var page = Ui.Grid("*", "Auto,Auto,*,Auto");
             var toolbar = Ui.Grid("Auto,Auto,12,Auto,*,Auto", "*");
             toolbar.Put(Ui.Text("最低级别", 12, "Muted"), 0, 0);
-            toolbar.Put(Ui.Gap<FrameworkElement>(Choice("日志筛选级别", Enum.GetNames(typeof(Severity)), logFilter, x => { logFilter = x; DrawLogs(); }, 92), 8, 0, 0, 0), 1, 0);
+            toolbar.Put(Ui.Gap(Choice("日志筛选级别", Enum.GetNames(typeof(Severity)), logFilter, x => { logFilter = x; DrawLogs(); }, 92), 8, 0, 0, 0), 1, 0);
             toolbar.Put(Ui.Text("查找", 12, "Muted"), 3, 0);
             var search = Input("搜索日志", logKeyword);
             search.MaxWidth = 280;
             search.HorizontalAlignment = HorizontalAlignment.Stretch;
             search.ToolTip = "搜索模块或消息";
             search.TextChanged += (s, e) => { logKeyword = search.Text; DrawLogs(); };
-            toolbar.Put(Ui.Gap<TextBox>(search, 8, 0, 10, 0), 4, 0);
+            toolbar.Put(Ui.Gap(search, 8, 0, 10, 0), 4, 0);
             // Hides entries up to the current last Id. Later entries still appear.
             toolbar.Put(Ui.ActionButton("清除视图", () => { clearedThrough = data.Journal.LastId; DrawLogs(); Notify("已清除实时视图，归档仍可查看"); }, "close", "surface"), 5, 0);
             page.Put(toolbar, 0, 0);
@@ -138,7 +138,7 @@ namespace dramelio
                 message.ToolTip = entry.Message;
                 grid.Put(message, 3, 0);
                 // The entry Id keeps each row's name distinct.
-                body.Children.Add(Ui.Hit("日志详情 " + entry.Id, Ui.Gap<Grid>(grid, 12, 0, 12, 0), () => ReadDialog("日志详情", Ui.Stack(FieldText("时间", entry.Time.ToString("yyyy-MM-dd HH:mm:ss")), FieldText("级别与模块", entry.Level.ToString() + " / " + entry.Module), FieldText("消息", entry.Message)))));
+                body.Children.Add(Ui.Hit("日志详情 " + entry.Id, Ui.Gap(grid, 12, 0, 12, 0), () => ReadDialog("日志详情", Ui.Stack(FieldText("时间", entry.Time.ToString("yyyy-MM-dd HH:mm:ss")), FieldText("级别与模块", entry.Level.ToString() + " / " + entry.Module), FieldText("消息", entry.Message)))));
                 body.Children.Add(Ui.Rule());
             }
             var viewer = Ui.Scroll(body);
@@ -150,15 +150,15 @@ namespace dramelio
         private FrameworkElement ArchiveLogs()
         {
             var filter = Choice("日志文件类型", new[] { "全部", "系统", "备份" }, archiveFilter, x => { archiveFilter = x; Refresh(false); }, 120);
-            var head = Ui.Gap<FrameworkElement>(Ui.Heading("归档文件", filter, 16), 0, 0, 0, 10);
+            var head = Ui.Gap(Ui.Heading("归档文件", filter, 16), 0, 0, 0, 10);
             var body = Ui.Stack(head);
             // Newest first. "全部" disables the stream filter.
             foreach (var file in data.Journal.Archives.Where(x => archiveFilter == "全部" || x.Stream == archiveFilter).OrderByDescending(f => f.LastWrite))
             {
-                var buttons = Ui.Row(Ui.ActionButton("查看", () => ReadArchive(file), "eye", "surface"), Ui.Gap<Button>(Ui.ActionButton("导出", () => ExportArchive(file), "download", "plain"), 6, 0, 0, 0));
+                var buttons = Ui.Row(Ui.ActionButton("查看", () => ReadArchive(file), "eye", "surface"), Ui.Gap(Ui.ActionButton("导出", () => ExportArchive(file), "download", "plain"), 6, 0, 0, 0));
                 // Size is passed in millions of bytes, so 2,500,000 bytes gives 2.5.
                 var meta = file.Stream + "日志   ·   " + Entry.FormatSize(file.Bytes / 1e6) + "   ·   " + file.LastWrite.ToString("yyyy-MM-dd HH:mm");
-                body.Children.Add(Ui.Gap<Border>(Ui.Box(ItemRow(file.Name, meta, buttons), "Card", "Line", 0, 8), 0, 0, 0, 8));
+                body.Children.Add(Ui.Gap(Ui.Box(ItemRow(file.Name, meta, buttons), "Card", "Line", 0, 8), 0, 0, 0, 8));
             }
             return body;
         }
@@ -188,14 +188,14 @@ namespace dramelio
             // the gap.
             var options = Ui.Row(Ui.ActionButton(monitor.Paused ? "继续监控" : "暂停监控", () => { monitor.Paused = !monitor.Paused; monitor.ResetBaseline(); Refresh(true); }, monitor.Paused ? "play" : "pause", "surface"), Ui.Gap(Ui.ActionButton("清除历史", () => { monitor.Samples.Clear(); monitor.ResetBaseline(); perfUpdate?.Invoke(); }, "close", "plain"), 5, 0, 0, 0), Ui.ActionButton("刷新", () => { monitor.Sample(data.Jobs); perfUpdate?.Invoke(); }, "retry", "plain"));
             var content = Ui.Stack();
-            var values = new TextBlock[4];
-            var cards = new FrameworkElement[4];
-            for (var index = 0; index < 4; index++)
+            var values = new TextBlock[MetricNames.Length];
+            var cards = new FrameworkElement[MetricNames.Length];
+            for (var index = 0; index < MetricNames.Length; index++)
             {
                 // A for-loop variable is shared by all iterations, so the click handler captures
                 // the per-iteration copy i.
                 var i = index; values[index] = Ui.Text("—", 22, "Text", true);
-                var tile = Ui.Stack(Ui.Row(Ui.Glyph(new[] { "pulse", "storage", "download", "upload" }[index], 16, MetricHues[index]), Ui.Gap<TextBlock>(Ui.Text(MetricNames[index], 12, "Muted"), 6, 0, 0, 0)), Ui.Gap<TextBlock>(values[index], 0, 6, 0, 0));
+                var tile = Ui.Stack(Ui.Row(Ui.Glyph(new[] { "pulse", "storage", "download", "upload" }[index], 16, MetricHues[index]), Ui.Gap(Ui.Text(MetricNames[index], 12, "Muted"), 6, 0, 0, 0)), Ui.Gap(values[index], 0, 6, 0, 0));
                 cards[index] = Ui.Hit("查看" + MetricNames[index] + "曲线", Ui.Box(tile, index == metric ? "BlueSoft" : "Card", index == metric ? "Accent" : "Line", 12, 8), () => { metric = i; Refresh(true); });
             }
             content.Children.Add(Columns(cards));
@@ -214,7 +214,7 @@ namespace dramelio
             {
                 var samples = monitor.Samples;
                 var last = samples.LastOrDefault();
-                for (var i = 0; i < 4; i++) values[i].Text = last == null ? "—" : last.Values[i].ToString("0.0") + " " + MetricUnits[i];
+                for (var i = 0; i < MetricNames.Length; i++) values[i].Text = last == null ? "—" : last.Values[i].ToString("0.0") + " " + MetricUnits[i];
                 context.Text = (monitor.Paused ? "已暂停" : "监控中") + "   ·   " + samples.Count + " / 60 个采样点";
                 // CPU is fixed at 0–100. Other metrics scale to the peak plus 12%, rounded up and
                 // at least 1. For example, a peak of 8.5 gives 9.52, so the scale is 0–10. With no
@@ -333,7 +333,7 @@ namespace dramelio
             if (!Rail && d.Total > 0)
             {
                 var bar = Ui.Progress(d.Hue, 4); bar.Value = 100.0 * d.Used / d.Total;
-                foot.Children.Add(Ui.Gap(Ui.Stack(Ui.Heading("网盘容量", Ui.Text(bar.Value.ToString("0") + "%", 11, "Muted"), 12), Ui.Gap<ProgressBar>(bar, 0, 7, 0, 0), Ui.Gap<TextBlock>(Ui.Text(d.Used.ToString("0.##") + " TB / " + d.Total.ToString("0.##") + " TB", 11, "Muted"), 0, 4, 0, 0)), 9, 1, 9, 8));
+                foot.Children.Add(Ui.Gap(Ui.Stack(Ui.Heading("网盘容量", Ui.Text(bar.Value.ToString("0") + "%", 11, "Muted"), 12), Ui.Gap(bar, 0, 7, 0, 0), Ui.Gap(Ui.Text(d.Used.ToString("0.##") + " TB / " + d.Total.ToString("0.##") + " TB", 11, "Muted"), 0, 4, 0, 0)), 9, 1, 9, 8));
             }
             foot.Children.Add(NavItem("网盘设置", "settings", () => Navigate("网盘设置", d.Root), page == "网盘设置"));
         }

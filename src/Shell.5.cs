@@ -359,7 +359,7 @@ namespace dramelio
 
         private FrameworkElement TransfersPage()
         {
-            StackPanel page_ = Ui.Stack();
+            StackPanel content = Ui.Stack();
             // The search text filters only in single-drive mode; an empty query keeps every job.
             List<Transfer> jobs = ScopedJobs()
                 .Where(j => !IsSingle || query.Length == 0 || HasText(j.Name, query) || HasText(j.Route, query))
@@ -392,9 +392,9 @@ namespace dramelio
             actions.Children.Add(more);
             if (page == "云下载")
                 actions.Children.Insert(0, Ui.Gap(Ui.ActionButton("新建云下载", CreateRemote, "plus", "primary"), 0, 0, 6, 0));
-            page_.Children.Add(Ui.Heading(page, actions, 28));
+            content.Children.Add(Ui.Heading(page, actions, 28));
             if (IsSingle)
-                page_.Children.Add(Ui.Gap(Ui.Text(ActiveDrive.Name + (page == "云下载" ? "  /  云端获取文件并存入网盘" : "  /  本机与这个网盘之间的上传和下载"), 13, "Muted", false), 0, 6, 0, 0));
+                content.Children.Add(Ui.Gap(Ui.Text(ActiveDrive.Name + (page == "云下载" ? "  /  云端获取文件并存入网盘" : "  /  本机与这个网盘之间的上传和下载"), 13, "Muted", false), 0, 6, 0, 0));
             // A drive without cloud tasks gets the unsupported page; the heading built above is
             // dropped.
             if (page == "云下载" && !ActiveDrive.CloudTasks) return Unsupported("云下载");
@@ -427,7 +427,7 @@ namespace dramelio
             };
             // On 云下载 the type picker is hidden, but the current taskKind still filters the list.
             if (page != "云下载") Ui.Put(filters, types, 1, 0);
-            page_.Children.Add(Ui.Gap(filters, 0, 15, 0, 12));
+            content.Children.Add(Ui.Gap(filters, 0, 15, 0, 12));
 
             StackPanel list = Ui.Stack();
             List<Transfer> shown = jobs
@@ -516,8 +516,8 @@ namespace dramelio
             }
             if (shown.Count == 0)
                 list.Children.Add(Ui.Empty("tasks", "此分类没有任务", "可以切换筛选条件，或从文件浏览器发起传输。", null));
-            page_.Children.Add(Ui.Box(list, "Card", "Line", 0, 8));
-            return Scrolling(page_);
+            content.Children.Add(Ui.Box(list, "Card", "Line", 0, 8));
+            return Scrolling(content);
         }
 
         private void ToggleTask(Transfer job)

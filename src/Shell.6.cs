@@ -213,7 +213,7 @@ internal sealed partial class Shell : Window
             var name = Ui.Grid("Auto,*"); Ui.Put(name, Art.File(file, 27)); Ui.Put(name, Ui.Gap(Ui.Text(file.Name, 13), 10, 0), 1); Ui.Put(grid, name);
             Ui.Put(grid, Ui.Row(Ui.Dot(file.Drive.Hue, 6), Ui.Gap(Ui.Text(file.Drive.Name, 12.5, "Muted"), 7)), 1);
             // Every recent entry must have Opened set, because Value throws on null.
-            Ui.Put(grid, Ui.Text(When(file.Opened!.Value), 12.5, "Muted"), 2); Ui.Put(grid, Ui.Text(file.Size, 12.5, "Muted"), 3);
+            Ui.Put(grid, Ui.Text(When(file.Opened.Value), 12.5, "Muted"), 2); Ui.Put(grid, Ui.Text(file.Size, 12.5, "Muted"), 3);
             var row = Ui.Hit("查看 " + file.Name, Ui.Gap(grid, 16, 0, 16, 0), () => OpenEntry(file));
             panel.Children.Add(row);
         }

@@ -224,10 +224,10 @@ namespace dramelio {
 
         private FrameworkElement DavPolicy(bool guest) {
             string title = guest ? "匿名访问" : "账户访问";
-            bool atAllowed = guest ? Admin.GuestAccess : Admin.AccountAccess;
-            bool atReadOnly = guest ? Admin.GuestReadOnly : Admin.AccountReadOnly;
+            bool allowed = guest ? Admin.GuestAccess : Admin.AccountAccess;
+            bool readOnly = guest ? Admin.GuestReadOnly : Admin.AccountReadOnly;
             Entry root = guest ? Admin.GuestRoot : Admin.AccountRoot;
-            return ItemRow(title, (atAllowed ? "已允许" : "已停用") + "   ·   " + AccessRoot(root) + "   ·   " + (atReadOnly ? "只读" : "读写"), Edit("编辑" + title, () => EditDavPolicy(guest)));
+            return ItemRow(title, (allowed ? "已允许" : "已停用") + "   ·   " + AccessRoot(root) + "   ·   " + (readOnly ? "只读" : "读写"), Edit("编辑" + title, () => EditDavPolicy(guest)));
         }
 
         /// <summary>
@@ -291,20 +291,20 @@ namespace dramelio {
                 DavUser chosen = Admin.DavUsers.FirstOrDefault(u => ("独立用户 · " + u.Name) == name);
                 // Individual users have no separate allow switch; existing in the list is enough
                 // for access. The account identity also needs a signed-in account.
-                bool atAllowed = guest ? Admin.GuestAccess : account ? Admin.AccountAccess && Account.SignedIn : chosen != null;
+                bool allowed = guest ? Admin.GuestAccess : account ? Admin.AccountAccess && Account.SignedIn : chosen != null;
                 // With 访问日志 on, each preview is logged: refused or disabled access as Error,
                 // granted access as Warn.
                 void log(string summary, Severity level) { if (Admin.DavLog) data.Log(name + " · " + summary, level, "WebDAV"); }
                 if (!Admin.DavEnabled) { result.Children.Add(Ui.Empty("lock", "服务已停用", "启用演示服务后可预览目录。")); log("服务已停用", Severity.Error); return; }
-                if (!atAllowed) { result.Children.Add(Ui.Empty("lock", "该身份不可访问", "请先在目录权限中启用对应身份。")); log("访问被拒绝", Severity.Error); return; }
+                if (!allowed) { result.Children.Add(Ui.Empty("lock", "该身份不可访问", "请先在目录权限中启用对应身份。")); log("访问被拒绝", Severity.Error); return; }
                 Entry root = guest ? Admin.GuestRoot : account ? Admin.AccountRoot : chosen.Root;
-                bool atReadOnly = guest ? Admin.GuestReadOnly : account ? Admin.AccountReadOnly : chosen.ReadOnly;
-                log(AccessRoot(root) + " · " + (atReadOnly ? "只读" : "读写"), Severity.Warn);
-                result.Children.Add(InfoBand("访问根目录：" + AccessRoot(root) + "；权限：" + (atReadOnly ? "只读" : "读写") + "。"));
+                bool readOnly = guest ? Admin.GuestReadOnly : account ? Admin.AccountReadOnly : chosen.ReadOnly;
+                log(AccessRoot(root) + " · " + (readOnly ? "只读" : "读写"), Severity.Warn);
+                result.Children.Add(InfoBand("访问根目录：" + AccessRoot(root) + "；权限：" + (readOnly ? "只读" : "读写") + "。"));
                 int count = 0;
                 // The " / " separator keeps a root named a from matching ab, while the root path
                 // itself still matches. The listing stops after six entries.
-                foreach (Entry file in data.Files.Where(f => root == null || f.Path == root.Path || f.Path.StartsWith(root.Path + " / ", StringComparison.Ordinal))) { result.Children.Add(Ui.Gap(ItemRow(file.Name, file.Path + "；" + Workspace.Category(file), Ui.Badge(atReadOnly ? "只读" : "读写", atReadOnly ? "Gold" : "Good")), 0, 0, 0, 7)); if (++count == 6) break; }
+                foreach (Entry file in data.Files.Where(f => root == null || f.Path == root.Path || f.Path.StartsWith(root.Path + " / ", StringComparison.Ordinal))) { result.Children.Add(Ui.Gap(ItemRow(file.Name, file.Path + "；" + Workspace.Category(file), Ui.Badge(readOnly ? "只读" : "读写", readOnly ? "Gold" : "Good")), 0, 0, 0, 7)); if (++count == 6) break; }
             };
             identity.SelectionChanged += (s, e) => query();
             query();

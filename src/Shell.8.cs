@@ -283,13 +283,13 @@ namespace dramelio
         private void ConfigureCache()
         {
             var list = Ui.Stack();
-            var fixes = new List<Tuple<Entry, CheckBox>>();
+            var boxes = new List<Tuple<Entry, CheckBox>>();
             foreach (Entry f in data.Folders)
             {
                 // Each box starts from the current membership, so reopening the dialog shows what
                 // was last saved.
                 CheckBox box = new CheckBox { Content = f.Path, IsChecked = cachedFolders.Contains(f), Foreground = Ui.BrushOf("Text") };
-                fixes.Add(Tuple.Create(f, box));
+                boxes.Add(Tuple.Create(f, box));
                 list.Children.Add(Ui.Gap(box, 0, 0, 0, 5));
             }
             ShowForm("缓存目录", "保存", list, delegate
@@ -298,7 +298,7 @@ namespace dramelio
                 // so only an explicit true counts and an indeterminate box is treated as
                 // unchecked. Closing without submitting leaves cachedFolders unchanged.
                 cachedFolders.Clear();
-                foreach (Tuple<Entry, CheckBox> item in fixes.Where(delegate(Tuple<Entry, CheckBox> x) { return x.Item2.IsChecked == true; })) cachedFolders.Add(item.Item1);
+                foreach (Tuple<Entry, CheckBox> item in boxes.Where(delegate(Tuple<Entry, CheckBox> x) { return x.Item2.IsChecked == true; })) cachedFolders.Add(item.Item1);
                 return null;
             }, delegate { Done("已保存缓存目录", "缓存"); });
         }

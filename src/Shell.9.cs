@@ -241,13 +241,13 @@ internal sealed partial class Shell : Window
             return;
         }
         var d = ActiveDrive;
-        var days = this.Pick<string>("有效期", ShareDurations, x => x, data.Options(d).ShareDays);
+        var days = Pick("有效期", ShareDurations, x => x, data.Options(d).ShareDays);
         var code = Input("访问码", "");
         ShowForm("创建分享", "生成演示链接", Ui.Stack(FieldText("分享内容", string.Join("、", items.Select(f => f.Name))), Field("有效期", days), Field("访问码（可选）", code)), () =>
         {
             string error = CodeError(code.Text.Trim());
             if (error != null) return error;
-            data.Publish(d, items, code.Text.Trim(), this.Picked<string>(days));
+            data.Publish(d, items, code.Text.Trim(), Picked<string>(days));
             return null;
         }, () =>
         {
@@ -313,10 +313,10 @@ internal sealed partial class Shell : Window
 
     private void RenewShare(Share share)
     {
-        var days = this.Pick<string>("有效期", ShareDurations, x => x, data.Options(share.Drive).ShareDays);
+        var days = Pick("有效期", ShareDurations, x => x, data.Options(share.Drive).ShareDays);
         ShowForm("分享续期", "续期", Field("有效期", days), () =>
         {
-            share.Expires = Workspace.Expiry(this.Picked<string>(days));
+            share.Expires = Workspace.Expiry(Picked<string>(days));
             return null;
         }, () => Done("已更新有效期", "分享"), false, 460);
     }
@@ -333,7 +333,7 @@ internal sealed partial class Shell : Window
         var input = LinesInput("分享链接", "", 90);
         var folders = data.Folders.Where(f => ReferenceEquals(f.Drive, d)).ToList();
         // Defaults to the current folder when it is on this drive, otherwise to the drive root.
-        var pick = this.Pick<Entry>("保存目录", folders, f => f.Path, folder != null && ReferenceEquals(folder.Drive, d) ? folder : d.Root);
+        var pick = Pick("保存目录", folders, f => f.Path, folder != null && ReferenceEquals(folder.Drive, d) ? folder : d.Root);
         var check = Ui.Text("", 12, "Muted", false);
         check.TextWrapping = TextWrapping.Wrap;
         var sample = Ui.ActionButton("填入示例", () => input.Text = "https://dramelio.example.test/s/coast-guide", "link", "link");
@@ -372,7 +372,7 @@ internal sealed partial class Shell : Window
             }
             // Any bad line rejects the whole batch, and only the first three problems are listed.
             if (errors.Count != 0) return string.Join("；", errors.Take(3)) + "。";
-            var target = this.Picked<Entry>(pick);
+            var target = Picked<Entry>(pick);
             // The chosen folder can be removed while the dialog is open.
             if (!data.Folders.Contains(target)) return "目标目录已移除。";
             foreach (var share in found)
@@ -385,7 +385,7 @@ internal sealed partial class Shell : Window
             return null;
         }, () =>
         {
-            Navigate("我的文件", this.Picked<Entry>(pick), "", true);
+            Navigate("我的文件", Picked<Entry>(pick), "", true);
             Done("分享内容已存入目标目录", "分享");
         }, false, 600);
     }
@@ -421,7 +421,7 @@ internal sealed partial class Shell : Window
         var opts = data.Options(d);
         var folders = data.Folders.Where(f => ReferenceEquals(f.Drive, d)).ToList();
         // The saved folder is used only if it still belongs to this drive's folder list.
-        var pick = this.Pick<Entry>("保存目录", folders, f => f.Path, folders.Contains(opts.RemoteFolder) ? opts.RemoteFolder : d.Root);
+        var pick = Pick("保存目录", folders, f => f.Path, folders.Contains(opts.RemoteFolder) ? opts.RemoteFolder : d.Root);
         var links = LinesInput("任务链接", "", 110);
         var sample = Ui.ActionButton("填入示例", () => links.Text = "https://media.example.test/coast-session.zip", "link", "link");
         int count = 0, skipped = 0;
@@ -434,7 +434,7 @@ internal sealed partial class Shell : Window
             if (lines.Length == 0) return "请输入至少一个链接。";
             for (int i = 0; i < lines.Length; i++)
                 if (!ValidRemote(lines[i])) return "第 " + LineNumber(links.Text, lines[i]) + " 行不是支持的任务链接。";
-            var target = this.Picked<Entry>(pick);
+            var target = Picked<Entry>(pick);
             if (!data.Folders.Contains(target)) return "目标目录已移除。";
             // A link counts as a duplicate only for a cloud-download job on the same drive with
             // the same link that has not failed, so failed links can be queued again. With

@@ -183,7 +183,7 @@ namespace dramelio {
             Border balance = Ui.Box(HeadingInline(Ui.Stack(Ui.Text("可用演示余额", 12, "Muted"), Ui.Gap(Ui.Text("¥" + Account.Balance.ToString("0.00"), 27, "Text", true), 0, 3, 0, 0)), Ui.ActionButton("模拟转账", TransferBalance, "wallet", "surface")), "GoldSoft", "Line", 18, 8);
             // AsEnumerable selects LINQ's Reverse, which yields a reversed sequence and leaves the
             // stored ledger order untouched. Entries are appended, so the newest shows first.
-            FrameworkElement[] ledger = Account.Ledger.AsEnumerable().Reverse().Select(delegate(string value) { return (FrameworkElement)ItemRow(value, "", GlyphHost("history")); }).ToArray();
+            FrameworkElement[] ledger = Account.Ledger.AsEnumerable().Reverse().Select(delegate(string value) { return ItemRow(value, "", GlyphHost("history")); }).ToArray();
             Button referral = Account.ReferralCreated ? Ui.ActionButton("复制推荐码", delegate { CopyDemo("DRAMELIO-STUDIO", "推荐码"); }, "copy", "surface") : Ui.ActionButton("生成推荐码", delegate { Account.ReferralCreated = true; Done("已生成演示推荐码", "会员"); }, "plus", "surface");
             return Ui.Stack(Ui.Gap(balance, 0, 0, 0, 15), Group("余额记录", ledger), Group("推荐与活动", ItemRow("我的推荐码", Account.ReferralCreated ? "DRAMELIO-STUDIO" : "生成后可复制演示账户的推荐码。", referral), ItemRow("合作优惠", "查看活动条件与适用方案。", Ui.ActionButton("活动说明", delegate { ReadDialog("合作优惠", Ui.Stack(FieldText("演示活动", "组合套餐配套的客户端试用权益。"), Hint("此处用于呈现活动条件、期限和合作方说明。"))); }, "info", "surface"))));
         }
