@@ -19,7 +19,6 @@ using System.Windows.Shapes;
 
 namespace dramelio
 {
-    // ---- data ----
     /// <summary>
     /// A file or folder. Paths join names with " / " and a root's path is its name, because
     /// Workspace.Enqueue matches drives by that prefix. Sizes are decimal MB.
@@ -140,7 +139,6 @@ namespace dramelio
     /// DateTime.Today.
     /// </summary>
     sealed class DriveOptions { public int DailyUploadGB; public readonly Dictionary<DateTime, double> Uploaded = new(); public string ShareDays = "7 天"; public bool SkipDuplicate = true; public Entry RemoteFolder; }
-    // ---- application workspace ----
     sealed class Workspace
     {
         public readonly List<Share> Shares = new();

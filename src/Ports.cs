@@ -1,3 +1,5 @@
+using System.Linq;
+
 namespace dramelio {
 /// <summary>
 /// XmlSerializer needs this public shape. Fields absent from a saved file keep these defaults.
@@ -22,10 +24,10 @@ public sealed class DesktopPreferences {
         using (System.IO.FileStream f = System.IO.File.OpenRead(file)) {
           DesktopPreferences p = (DesktopPreferences)new System.Xml.Serialization.XmlSerializer(typeof(DesktopPreferences)).Deserialize(f);
           // An unknown theme or launch page falls back to its default.
-          if (!System.Linq.Enumerable.Contains(new[] { "跟随系统", "浅色", "深色" }, p.Theme)) {
+          if (!new[] { "跟随系统", "浅色", "深色" }.Contains(p.Theme)) {
             p.Theme = "跟随系统";
           }
-          if (!System.Linq.Enumerable.Contains(new[] { "我的文件", "工作台", "文件浏览" }, p.LaunchPage)) {
+          if (!new[] { "我的文件", "工作台", "文件浏览" }.Contains(p.LaunchPage)) {
             p.LaunchPage = "我的文件";
           }
           // Values are clamped instead of rejected: a PageSize of 0 becomes 1 and 5000 becomes
@@ -143,7 +145,7 @@ internal sealed class Journal {
   private void Append(string stream, JournalEntry entry, int sizeMB, int keep) {
     // The count includes the newline, in UTF-8 bytes, so each CJK character counts as 3.
     int bytes = System.Text.Encoding.UTF8.GetByteCount(entry.Line + System.Environment.NewLine);
-    LogArchive archive = System.Linq.Enumerable.LastOrDefault(Archives, f => f.Stream == stream);
+    LogArchive archive = Archives.LastOrDefault(f => f.Stream == stream);
     // A new archive starts on the first write, on a date change, or when this line would pass
     // sizeMB × 1,000,000 bytes (8 MB = 8,000,000). An oversized line still gets a fresh archive of
     // its own.
@@ -171,7 +173,7 @@ internal sealed class Journal {
   private void TrimArchives(string stream, int count) {
     // This keeps the newest count archives of the stream, by list order; a count of 0 removes them
     // all.
-    foreach (LogArchive old in System.Linq.Enumerable.ToArray(System.Linq.Enumerable.Skip(System.Linq.Enumerable.Reverse(System.Linq.Enumerable.Where(Archives, f => f.Stream == stream)), count))) {
+    foreach (LogArchive old in Archives.Where(f => f.Stream == stream).Reverse().Skip(count).ToArray()) {
       Archives.Remove(old);
     }
   }

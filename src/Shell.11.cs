@@ -8,12 +8,6 @@ using System.Windows.Media.Effects;
 using System.Windows.Media.Imaging;
 using System.Windows.Shapes;
 using Microsoft.Win32;
-using WinFormsDialog = System.Windows.Forms.DialogResult;
-using WinFormsFolderBrowser = System.Windows.Forms.FolderBrowserDialog;
-using IDialogOwner = System.Windows.Forms.IWin32Window;
-using MediaBrush = System.Windows.Media.Brush;
-using MediaBrushes = System.Windows.Media.Brushes;
-using MediaButton = System.Windows.Controls.Button;
 using Path = System.Windows.Shapes.Path;
 
 namespace dramelio
@@ -79,6 +73,6 @@ namespace dramelio
         /// The handle is read once at construction and is zero if the window has no native handle
         /// yet.
         /// </summary>
-        sealed class PickerOwner : IDialogOwner { public IntPtr Handle { get; } public PickerOwner(Window owner) { Handle = new System.Windows.Interop.WindowInteropHelper(owner).Handle; } }
+        sealed class PickerOwner : System.Windows.Forms.IWin32Window { public IntPtr Handle { get; } public PickerOwner(Window owner) { Handle = new System.Windows.Interop.WindowInteropHelper(owner).Handle; } }
     }
 }
