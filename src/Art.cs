@@ -185,7 +185,7 @@ namespace dramelio
                 d.DrawEllipse(glow, null, new Point(160, 140), 86, 21);
                 // Each disk pushes its own translation and pops it again, so later drawing is not
                 // offset.
-                Action<System.Double, System.String, System.String, System.String, System.String> disk = (y, back, front, light, edge) =>
+                Action<double, string, string, string, string> disk = (y, back, front, light, edge) =>
                 {
                     d.PushTransform(new TranslateTransform(0, y));
                     Shape(d, "M63,61 L140,23 Q146,20 152,23 L229,59 V69 Q229,73 224,75 L153,111 Q148,114 142,112 L67,77 Q63,75 63,71 Z", Blend(front, back, 18), null);
